@@ -9,8 +9,6 @@ using System.Windows;
 using System.ServiceModel;
 using System.Xml.Serialization;
 using System.Windows.Controls;
-using System.Windows.Resources;
-using System.Windows.Media.Animation;
 
 namespace Currencies
 {
