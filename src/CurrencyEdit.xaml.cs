@@ -120,9 +120,9 @@ namespace Currencies
                 {
                     editList.RemoveAt(selectedIdx);
                     string[] editListArray = editList.ToArray();
-                    // Reading element 0 throws once the last pair has been removed.
-                    string curList = editListArray[0];
-                    string curListFields = "CURRENCY:" + editListArray[0];
+                    // Once the last pair has been removed, both lists are saved as empty strings.
+                    string curList = editListArray.Length > 0 ? editListArray[0] : "";
+                    string curListFields = editListArray.Length > 0 ? "CURRENCY:" + editListArray[0] : "";
                     for (int count = 1; editListArray.Length > 1 && count < editListArray.Length; count++)
                     {
                         curList += "," + editListArray[count];

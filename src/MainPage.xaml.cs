@@ -92,9 +92,8 @@ namespace Currencies
             {
                 defaultNewsCurrency = (string)settings["currencyNews"];
             }
-            // This test compares the settings object to "" and not the stored value, so an empty
-            // saved list still overwrites the default.
-            if (settings.Contains("currencyList") && settings["currencyList"] != null && !settings.Equals(""))
+            // An empty saved list, left when every pair was deleted, keeps the default.
+            if (settings.Contains("currencyList") && settings["currencyList"] != null && !settings["currencyList"].Equals(""))
             {
                 DEFAULT_CURRENCY = (string)settings["currencyList"];
                 // Slashes come from the edit page's "CURRENCY:EUR/USD" form; the quote query
@@ -268,6 +267,8 @@ namespace Currencies
 
         private void Chart_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            // ChartView reads fromCurrencyName and toCurrencyName in their "Name - CODE" form.
+            NavigationService.Navigate(new Uri("/ChartView.xaml", UriKind.Relative));
         }
 
         private void currencyPivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
