@@ -11,7 +11,7 @@ namespace Currencies.Tests;
 public sealed class Device : IDisposable
 {
     static readonly string Root = FindRoot(AppContext.BaseDirectory);
-    static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+    static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
     readonly Process server;
     readonly List<string> log = new();
     readonly string proxy;
@@ -37,7 +37,7 @@ public sealed class Device : IDisposable
     public (string Output, int ExitCode) Run(string folder, params string[] lines) => RunIn(null, folder, lines);
 
     /// <summary>The same, with the device started by another program, such as unshare.</summary>
-    public (string Output, int ExitCode) RunIn(string? wrapper, string folder, params string[] lines)
+    public (string Output, int ExitCode) RunIn(string wrapper, string folder, params string[] lines)
     {
         using var device = Start("PhoneHost", folder, wrapper);
         device.StandardInput.Write(string.Join("\n", lines.Append("quit")) + "\n");
@@ -61,7 +61,7 @@ public sealed class Device : IDisposable
                 if (!Monitor.Wait(log, 30000)) throw new TimeoutException("fewer such requests than " + count);
     }
 
-    Process Start(string project, string arguments, string? wrapper = null)
+    Process Start(string project, string arguments, string wrapper = null)
     {
         var dll = Path.Combine(Root, "stubs", project, "bin", Configuration, "net10.0", project + ".dll");
         var command = (wrapper == null ? "" : wrapper + " ") + "dotnet " + dll + " " + arguments;
@@ -71,11 +71,11 @@ public sealed class Device : IDisposable
             RedirectStandardOutput = true,
         };
         if (proxy != null) info.Environment["http_proxy"] = proxy;
-        return Process.Start(info)!;
+        return Process.Start(info);
     }
 
     static string FindRoot(string folder) =>
-        File.Exists(Path.Combine(folder, "Currencies.sln")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd('/'))!);
+        File.Exists(Path.Combine(folder, "Currencies.sln")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd('/')));
 
     public void Dispose() => server.Kill();
 }

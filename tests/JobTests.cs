@@ -14,15 +14,26 @@ public class JobTests : IClassFixture<Device>
 
     static string Invariant(FormattableString text) => text.ToString(CultureInfo.InvariantCulture);
 
-    /// <summary>The rate of a pair as the stand-in prices it, with its change and colour.</summary>
+    /// <summary>Units of one currency per another, now and at the previous close.</summary>
+    (double Last, double Previous) Pair(string from, string to) =>
+        (device.Rates[to].Now / device.Rates[from].Now, device.Rates[to].Previous / device.Rates[from].Previous);
+
+    /// <summary>The rate of a pair as the stand-in prices it, and its row on the rates list.</summary>
     (double Rate, string Row) Quote(string from, string to)
     {
-        var last = device.Rates[to].Now / device.Rates[from].Now;
-        var previous = device.Rates[to].Previous / device.Rates[from].Previous;
+        var (last, previous) = Pair(from, to);
         var change = last - previous;
         var colour = change > 0 ? "LimeGreen" : "Red";
         var row = Invariant($"{from}/{to} | {last:0.0000} | {change:+0.0000;-0.0000} ({colour}) | {change / previous * 100:0.00}% ({colour}) | ");
         return (Math.Round(last, 4), row);
+    }
+
+    /// <summary>The title of the stand-in's news item on how one currency moved against another.</summary>
+    string NewsTitle(string code, string other)
+    {
+        var (last, previous) = Pair(code, other);
+        var percent = (last - previous) / previous * 100;
+        return Invariant($"{code} {(percent < 0 ? "falls" : "rises")} {Math.Abs(percent):0.00}% against {other} | ");
     }
 
     static string Converted(double amount, double rate, string from, string to) =>
@@ -65,12 +76,12 @@ public class JobTests : IClassFixture<Device>
         var converted = Converted(100, Quote("GBP", "JPY").Rate, "GBP", "JPY");
         Assert.Contains("FromButton: [British Pound - GBP]\nTo\nToButton: [Japanese Yen - JPY]\nAmount\nAmountInput: <100>\n" + converted, first[6]);
         Assert.Contains("ButtonCurrencyNews: [Euro - EUR]", first.Last());
-        Assert.Contains("EUR rises", first.Last());
+        Assert.Contains("  0: " + NewsTitle("EUR", "USD"), first.Last());
 
         var again = Device.Screens(device.Run(folder, "pick currencyPivot 1", "type AmountInput 100", "pick currencyPivot 2").Output);
         Assert.Contains("FromButton: [British Pound - GBP]\nTo\nToButton: [Japanese Yen - JPY]\nAmount\nAmountInput: <100>\n" + converted, again[^2]);
         Assert.Contains("ButtonCurrencyNews: [Euro - EUR]", again.Last());
-        Assert.Contains("EUR rises", again.Last());
+        Assert.Contains("  0: " + NewsTitle("EUR", "USD"), again.Last());
     }
 
     [Fact]
@@ -101,8 +112,8 @@ public class JobTests : IClassFixture<Device>
         foreach (var screen in screens[1..])
         {
             Assert.StartsWith("MainPage\ncurrencyPivot: rates converter [news]\nButtonCurrencyNews: [U.S. Dollar - USD]\n", screen);
-            Assert.Contains($"lstNews: {others.Count} rows\n  0: USD falls 0.28% against {others[0]} | ", screen);
-            Assert.Contains($"{others.Count - 1}: USD ", screen);
+            Assert.Contains($"lstNews: {others.Count} rows\n", screen);
+            for (int i = 0; i < others.Count; i++) Assert.Contains($"  {i}: " + NewsTitle("USD", others[i]), screen);
         }
         device.Requests(mark, line => line == "/finance/company_news?output=rss&q=CURRENCY:USD", 2);
     }

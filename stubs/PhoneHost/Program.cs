@@ -49,7 +49,7 @@ static class Program
 
     static bool Run(PhoneApplicationPage page, string[] command)
     {
-        var target = command.Length > 1 ? page?.FindName(command[1]) : null;
+        var target = command.Length > 1 ? Visible(page?.Content).FirstOrDefault(e => e.Name == command[1]) : null;
         switch (command[0])
         {
             case "show": return true;
@@ -68,6 +68,20 @@ static class Program
                 return item != null;
             default: return false;
         }
+    }
+
+    /// <summary>The elements a person sees: a pivot shows only its selected item.</summary>
+    static IEnumerable<FrameworkElement> Visible(object content)
+    {
+        if (content is not FrameworkElement element || element.Visibility == Visibility.Collapsed) return [];
+        IEnumerable<object> kids = element switch
+        {
+            Pivot pivot => pivot.Items.Skip(pivot.SelectedIndex).Take(pivot.SelectedIndex < 0 ? 0 : 1),
+            Panel panel => panel.Children,
+            ContentControl control => [control.Content],
+            _ => [],
+        };
+        return kids.SelectMany(Visible).Prepend(element);
     }
 
     static void Show(PhoneApplicationPage page)
