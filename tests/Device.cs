@@ -24,7 +24,7 @@ public sealed class Device : IDisposable
         Requests(0, line => line.Contains("Now listening on: "));
         var listening = log.First(line => line.Contains("Now listening on: "));
         proxy = listening.Substring(listening.IndexOf("http://"));
-        Rates = File.ReadLines(Path.Combine(Root, "stubs/FinanceServer/currencies.csv")).Skip(1).Select(l => l.Split(','))
+        Rates = File.ReadLines(Path.Combine(Root, "stubs/FinanceServer/currencies.csv")).Skip(2).Select(l => l.Split(','))
             .ToDictionary(f => f[0], f => (double.Parse(f[1], CultureInfo.InvariantCulture), double.Parse(f[2], CultureInfo.InvariantCulture)));
     }
 

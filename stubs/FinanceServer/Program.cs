@@ -10,7 +10,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
 var invariant = CultureInfo.InvariantCulture;
-var rates = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "currencies.csv")).Skip(1).Select(line => line.Split(','))
+var rates = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "currencies.csv")).Skip(2).Select(line => line.Split(','))
     .ToDictionary(f => f[0], f => (now: double.Parse(f[1], invariant), previous: double.Parse(f[2], invariant)));
 
 // Units of "to" per "from", now and at the previous close.
