@@ -71,11 +71,7 @@ namespace Microsoft.Phone.Tasks
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Uri uri) { Uri = uri; }
-        public Uri Uri { get; }
-    }
+    public class NavigationEventArgs : EventArgs { }
 
     /// <summary>Navigations are queued on the UI thread; one asked for while another is pending is ignored.</summary>
     public sealed class NavigationService
@@ -96,7 +92,7 @@ namespace System.Windows.Navigation
 
         void Open(Uri source)
         {
-            var e = new NavigationEventArgs(source);
+            var e = new NavigationEventArgs();
             (frame.Content as Page)?.OnNavigatedFrom(e);
             var assembly = Application.Current.GetType().Assembly;
             var page = (Page)Activator.CreateInstance(assembly.GetType(Xaml.ClassOf(assembly, source.OriginalString.Split('?')[0].TrimStart('/'))));
