@@ -94,15 +94,13 @@ static class Program
         Console.WriteLine();
     }
 
-    /// <summary>One line an element, its x:Name first; a list's rows numbered, each on one line.</summary>
-    static IEnumerable<string> Texts(object content)
+    /// <summary>What a person reads: a line for each element they see, or the content itself where it is not an element.</summary>
+    static IEnumerable<string> Texts(object content) =>
+        content is FrameworkElement ? Visible(content).SelectMany(Lines) : content == null ? [] : [content.ToString()];
+
+    /// <summary>One element's own lines, its x:Name first; a list's rows numbered, each on one line.</summary>
+    static IEnumerable<string> Lines(FrameworkElement element)
     {
-        if (content is not FrameworkElement element)
-        {
-            if (content != null) yield return content.ToString();
-            yield break;
-        }
-        if (element.Visibility == Visibility.Collapsed) yield break;
         var name = element.Name == null ? "" : element.Name + ": ";
         switch (element)
         {
@@ -115,8 +113,6 @@ static class Program
             case ProgressBar: yield return "progress"; break;
             case Pivot pivot:
                 yield return name + string.Join(" ", pivot.Items.Cast<PivotItem>().Select((p, i) => i == pivot.SelectedIndex ? "[" + p.Header + "]" : p.Header));
-                if (pivot.SelectedIndex >= 0)
-                    foreach (var line in Texts(pivot.Items[pivot.SelectedIndex])) yield return line;
                 break;
             case ListBox list:
                 yield return name + list.Items.Count + " rows";
@@ -125,10 +121,9 @@ static class Program
                 break;
             case Panel panel:
                 if (panel.Background != null && panel.Background != "Transparent") yield return "background " + panel.Background;
-                foreach (var line in panel.Children.SelectMany(Texts)) yield return line;
                 break;
-            case ContentControl control:
-                foreach (var line in Texts(control.Content)) yield return line;
+            case ContentControl { Content: not FrameworkElement and not null } control:
+                yield return control.Content.ToString();
                 break;
         }
     }
