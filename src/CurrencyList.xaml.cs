@@ -90,7 +90,9 @@ namespace Currencies
                     {
                         CurrencyEdit.editToCurrencyName = currencyList[tempIndex];
                     }
+                    // Back to the edit page, and not on to MainPage below.
                     NavigationService.Navigate(new Uri("/CurrencyEdit.xaml", UriKind.Relative));
+                    return;
                 }
                 // Clearing the selection lets the same row be tapped again on a later visit. An
                 // index of -1 skips the block above.
@@ -236,7 +238,7 @@ namespace Currencies
             "Tunisian Dinar - TND",
             "Tonga Pa\'ang - TOP",
             "Turkish Lira - TRY_",
-            "Trinidad &amp; Tobago Dollar - TTD",
+            "Trinidad & Tobago Dollar - TTD",
             "Taiwan Dollar - TWD",
             "Tanzanian Shilling - TZS",
             "Ukraine Hryvnia - UAH",

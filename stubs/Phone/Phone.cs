@@ -73,20 +73,19 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs { }
 
-    /// <summary>Navigations are queued on the UI thread; one asked for while another is pending is ignored.</summary>
+    /// <summary>Navigations are queued on the UI thread; one asked for while another is pending stops and replaces it.</summary>
     public sealed class NavigationService
     {
         readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
-        bool pending;
+        Uri pending;
 
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
         public Uri Source { get; private set; }
 
         public bool Navigate(Uri source)
         {
-            if (pending) return false;
-            pending = true;
-            Dispatcher.Current.BeginInvoke(() => { pending = false; Open(source); });
+            if (pending == null) Dispatcher.Current.BeginInvoke(() => { var target = pending; pending = null; Open(target); });
+            pending = source;
             return true;
         }
 
