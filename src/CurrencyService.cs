@@ -51,21 +51,32 @@ namespace Currencies
 
                                                        Stream FeedStream = e.Result;
                                                        XmlReader reader = XmlReader.Create(FeedStream);
-                                                       // There is no catch: a parse error propagates out of
-                                                       // the handler after onFinally has run.
+                                                       // A parse error goes to onError, and onFinally still
+                                                       // runs.
                                                        SyndicationFeed feed = SyndicationFeed.Load(reader);
+                                                       reader.Close();
+                                                       FeedStream.Close();
 
                                                        foreach (SyndicationItem item in feed.Items)
                                                        {
                                                            // Only the first link of each item is kept; the date
-                                                           // is formatted with the current culture.
-                                                           RssItem i = new RssItem(item.Title.Text, item.Summary.Text, item.PublishDate.ToString(), item.Links[0].Uri.AbsoluteUri);
+                                                           // is formatted with the current culture. A feed may
+                                                           // leave out an item's title, summary or link.
+                                                           RssItem i = new RssItem(item.Title != null ? item.Title.Text : "", item.Summary != null ? item.Summary.Text : "",
+                                                                                   item.PublishDate.ToString(), item.Links.Count > 0 ? item.Links[0].Uri.AbsoluteUri : "");
                                                            rssItems.Add(i);
                                                        }
 
                                                        if (onGetRssItemsCompleted != null)
                                                        {
                                                            onGetRssItemsCompleted(rssItems);
+                                                       }
+                                                   }
+                                                   catch (Exception exception)
+                                                   {
+                                                       if (onError != null)
+                                                       {
+                                                           onError(exception);
                                                        }
                                                    }
                                                    finally

@@ -81,8 +81,8 @@ namespace Currencies
             string resultStr = "";
             try
             {
-                // Result throws if the request failed or was cancelled; the catch below only logs
-                // it, and subscribers are not called.
+                // Result throws if the request failed or was cancelled; the catch below then calls
+                // subscribers with the error flag and an empty string.
                 Stream stream = e.Result;
                 // An empty reply reaches subscribers as an empty string.
                 if (stream != null && stream.Length > 0)
@@ -102,6 +102,11 @@ namespace Currencies
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine("Failed! ... \r\n" + ex.ToString());
+                if (e.Error != null)
+                {
+                    error = true;
+                    downLoadDoneHandler(error, resultStr);
+                }
             }
         }
 

@@ -28,7 +28,7 @@ namespace Currencies
         {
             try
             {
-                // As in DownloadHttpResource, a failed request throws here and is only logged.
+                // A failed request throws here and is only logged, and the picture stays empty.
                 Stream stream = e.Result;
                 byte[] imageArray = new byte[stream.Length];
                 stream.Position = 0;

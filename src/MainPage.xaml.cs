@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.Windows.Media.Imaging;
 using System.Collections.ObjectModel;
 using System.IO.IsolatedStorage;
+using System.Globalization;
 
 namespace Currencies
 {
@@ -117,6 +118,11 @@ namespace Currencies
                     str = (string)settings["currencyResult"];
                 }
             }
+            // With no reply and none cached there is no rate to read.
+            if (str == null || str.Equals(""))
+            {
+                return;
+            }
             // Removing the comment prefix and JSON brackets leaves flat "key":"value" pairs split
             // by commas.
             str = str.Replace("//", "");
@@ -138,8 +144,9 @@ namespace Currencies
                     strStock = strArray[1];
                     strStock = strStock.Replace("\"", "");
                     strStock = strStock.Trim();
-                    // A parse failure is only logged, and the previous rate stays in dExchRate.
-                    dExchRate = Double.Parse(strStock);
+                    // The service writes the rate with a '.', whatever the phone's region. A parse
+                    // failure is only logged, and the previous rate stays in dExchRate.
+                    dExchRate = Double.Parse(strStock, CultureInfo.InvariantCulture);
                     calc();
                 }
                 catch (Exception exception)
@@ -180,6 +187,11 @@ namespace Currencies
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
+            // Without a network the constructor skipped InitializeComponent, so there are no controls.
+            if (currencyPivot == null)
+            {
+                return;
+            }
             CurrencyService.GetCurrencyNews(
                 (rssItems) =>
                 {                    
@@ -209,6 +221,10 @@ namespace Currencies
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
+            if (currencyPivot == null)
+            {
+                return;
+            }
             // Saved on every navigation away, including to the sub-pages.
             settings["currentPivotIndex"] = currencyPivot.SelectedIndex;            
         }
@@ -240,7 +256,8 @@ namespace Currencies
             {
                 try
                 {
-                    double exchAmount = Double.Parse(strAmount);                    
+                    // The amount box takes only digits and '.', whatever the phone's region.
+                    double exchAmount = Double.Parse(strAmount, CultureInfo.InvariantCulture);                    
                     // Forward converts from->to; the reverse divides by the same rate. A zero rate
                     // gives infinity rather than an exception.
                     double finalAmount = exchAmount * dExchRate;
@@ -301,6 +318,11 @@ namespace Currencies
         void CurrenciesDownLoadEventMethod(bool error, string str)
         {
             IsSearching = false;
+            // A failed download leaves the list as it was.
+            if (error)
+            {
+                return;
+            }
             // Object boundaries ",{" become ';' before the braces are removed, so each quote can
             // be split apart.
             str = str.Replace(",{", ";");

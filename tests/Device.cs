@@ -71,6 +71,7 @@ public sealed class Device : IDisposable
             RedirectStandardOutput = true,
         };
         if (proxy != null) info.Environment["http_proxy"] = proxy;
+        info.Environment.Remove("LC_ALL");
         return Process.Start(info);
     }
 

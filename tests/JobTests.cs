@@ -63,6 +63,11 @@ public class JobTests : IClassFixture<Device>
         var screens = Device.Screens(device.Run(Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 1x00").Output);
 
         Assert.Contains("AmountInput: <100>\n" + Converted(100, Quote("USD", "EUR").Rate, "USD", "EUR"), screens.Last());
+
+        // A phone whose region writes decimals with a comma still reads the service's rate and the typed amount.
+        var rate = Quote("USD", "EUR").Rate;
+        screens = Device.Screens(device.RunIn("env LC_ALL=de_DE.UTF-8", Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 1.5").Output);
+        Assert.Contains(string.Create(CultureInfo.GetCultureInfo("de-DE"), $"Result: 1.5 USD = {1.5 * rate:N4} EUR\n"), screens.Last());
     }
 
     [Fact]
@@ -161,13 +166,24 @@ public class JobTests : IClassFixture<Device>
     }
 
     [Fact]
-    public void Converter_UsesTheLastGoodRateWhenTheReplyIsEmpty()
+    public void Converter_UsesTheLastGoodRateWhenTheReplyIsEmptyOrTheServicesCannotBeReached()
     {
         var folder = Device.NewFolder();
         device.Run(folder, "pick currencyPivot 1");
         var screens = Device.Screens(device.Run(folder, "pick currencyPivot 1", "tap ToButton", $"pick CurrencyListBox {CurrencyIndex("AED")}", "type AmountInput 100").Output);
 
         Assert.Contains(Converted(100, Quote("USD", "EUR").Rate, "USD", "AED"), screens.Last());
+
+        var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        closed.Start();
+        var unreachable = "env http_proxy=http://" + closed.LocalEndpoint;
+        closed.Stop();
+        screens = Device.Screens(device.RunIn(unreachable, folder, "pick currencyPivot 1", "type AmountInput 100").Output);
+        Assert.Contains(Converted(100, Quote("USD", "EUR").Rate, "USD", "AED"), screens.Last());
+
+        var run = device.RunIn(unreachable, Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 100");
+        Assert.Equal(0, run.ExitCode);
+        Assert.StartsWith("MainPage\ncurrencyPivot: [rates] converter news\nlstCurrencies: 0 rows\n", Device.Screens(run.Output)[0]);
     }
 
     [Fact]
@@ -198,7 +214,9 @@ public class JobTests : IClassFixture<Device>
         probe.WaitForExit();
         if (probe.ExitCode != 0) return; // no network namespace of its own can be made here
 
-        var output = device.RunIn("unshare -n", Device.NewFolder()).Output;
+        var folder = Device.NewFolder();
+        device.Run(folder, "menu edit");
+        var output = device.RunIn("unshare -n", folder).Output;
 
         Assert.StartsWith("message: No network connection. The application will terminate.\n== MainPage\n\n", output);
     }

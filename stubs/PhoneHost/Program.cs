@@ -19,7 +19,8 @@ static class Program
 {
     static int Main(string[] args)
     {
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        // The phone's region format: the one LC_ALL names, such as de_DE.UTF-8, else the invariant one.
+        if (Environment.GetEnvironmentVariable("LC_ALL") == null) CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         IsolatedStorageSettings.Folder = args.FirstOrDefault(a => a != "--light")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".currencies");
         Directory.CreateDirectory(IsolatedStorageSettings.Folder);
