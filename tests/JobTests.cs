@@ -60,12 +60,12 @@ public class JobTests : IClassFixture<Device>
     [Fact]
     public void Converter_ConvertsTheAmountBothWaysAndSwallowsLetters()
     {
+        var rate = Quote("USD", "EUR").Rate;
         var screens = Device.Screens(device.Run(Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 1x00").Output);
 
-        Assert.Contains("AmountInput: <100>\n" + Converted(100, Quote("USD", "EUR").Rate, "USD", "EUR"), screens.Last());
+        Assert.Contains("AmountInput: <100>\n" + Converted(100, rate, "USD", "EUR"), screens.Last());
 
         // A phone whose region writes decimals with a comma still reads the service's rate and the typed amount.
-        var rate = Quote("USD", "EUR").Rate;
         screens = Device.Screens(device.RunIn("env LC_ALL=de_DE.UTF-8", Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 1.5").Output);
         Assert.Contains(string.Create(CultureInfo.GetCultureInfo("de-DE"), $"Result: 1.5 USD = {1.5 * rate:N4} EUR\n"), screens.Last());
     }
@@ -171,15 +171,16 @@ public class JobTests : IClassFixture<Device>
         var folder = Device.NewFolder();
         device.Run(folder, "pick currencyPivot 1");
         var screens = Device.Screens(device.Run(folder, "pick currencyPivot 1", "tap ToButton", $"pick CurrencyListBox {CurrencyIndex("AED")}", "type AmountInput 100").Output);
+        var withLastGoodRate = Converted(100, Quote("USD", "EUR").Rate, "USD", "AED");
 
-        Assert.Contains(Converted(100, Quote("USD", "EUR").Rate, "USD", "AED"), screens.Last());
+        Assert.Contains(withLastGoodRate, screens.Last());
 
         var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         closed.Start();
         var unreachable = "env http_proxy=http://" + closed.LocalEndpoint;
         closed.Stop();
         screens = Device.Screens(device.RunIn(unreachable, folder, "pick currencyPivot 1", "type AmountInput 100").Output);
-        Assert.Contains(Converted(100, Quote("USD", "EUR").Rate, "USD", "AED"), screens.Last());
+        Assert.Contains(withLastGoodRate, screens.Last());
 
         var run = device.RunIn(unreachable, Device.NewFolder(), "pick currencyPivot 1", "type AmountInput 100");
         Assert.Equal(0, run.ExitCode);
