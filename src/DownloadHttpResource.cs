@@ -39,36 +39,8 @@ namespace Currencies
         }
 
         //声明DownLoadDoneEvent事件
-        DownLoadDoneEvent downLoadDoneHandler;
-
         //当下载文件完成之后触发这个事件
-        public event DownLoadDoneEvent DownLoadDone
-        {
-            add
-            {
-                DownLoadDoneEvent oldHandler, currentHandler;
-                do
-                {
-                    oldHandler = downLoadDoneHandler;
-                    DownLoadDoneEvent newHander
-                        = (DownLoadDoneEvent)Delegate.Combine(oldHandler, value);
-                    // The loop retries whenever another thread changed the handler field between
-                    // the read and the swap, so concurrent subscriptions are never lost.
-                    currentHandler = System.Threading.Interlocked.CompareExchange<DownLoadDoneEvent>(ref downLoadDoneHandler, newHander, oldHandler);
-                } while (currentHandler != oldHandler);
-            }
-            remove
-            {
-                DownLoadDoneEvent oldHandler, currentHandler;
-                do
-                {
-                    oldHandler = downLoadDoneHandler;
-                    DownLoadDoneEvent newHander
-                        = (DownLoadDoneEvent)Delegate.Remove(oldHandler, value);
-                    currentHandler = System.Threading.Interlocked.CompareExchange<DownLoadDoneEvent>(ref downLoadDoneHandler, newHander, oldHandler);
-                } while (currentHandler != oldHandler);
-            }
-        }
+        public event DownLoadDoneEvent DownLoadDone;
 
         /// <summary>
         /// 这个事件是以异步方式完成的，完成之后触发
@@ -97,7 +69,7 @@ namespace Currencies
                 stream.Close();
 
                 //调用自身声明的DownLoadDoneEvent事件
-                downLoadDoneHandler(error, resultStr);
+                DownLoadDone(error, resultStr);
             }
             catch (Exception ex)
             {
@@ -105,7 +77,7 @@ namespace Currencies
                 if (e.Error != null)
                 {
                     error = true;
-                    downLoadDoneHandler(error, resultStr);
+                    DownLoadDone(error, resultStr);
                 }
             }
         }
