@@ -86,7 +86,7 @@ namespace Currencies
         /// 获取指定的网络文件
         /// </summary>
         /// <param name="location"></param>
-        public void GetWebPicture(string location)
+        public void GetWebResource(string location)
         {
             // Returns at once; the text arrives later through client_OpenReadCompleted.
             client.OpenReadAsync(new Uri(location));

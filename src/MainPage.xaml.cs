@@ -74,7 +74,7 @@ namespace Currencies
             string url = "http://finance.google.com/finance/info?client=ig&q=CURRENCY:" + fromCurr + toCurr;
             DownloadHttpResource newClass = new DownloadHttpResource();
             newClass.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(RateDownLoadEventMethod);
-            newClass.GetWebPicture(url);
+            newClass.GetWebResource(url);
         }
 
         private void InitializeSettings()
@@ -297,7 +297,7 @@ namespace Currencies
                 string url = DEFAULT_CURRENCY;
                 string fullUrl = "http://finance.google.com/finance/info?client=ig&q=" + url;
                 DownloadHttpResource newClass = new DownloadHttpResource();
-                newClass.GetWebPicture(fullUrl);
+                newClass.GetWebResource(fullUrl);
                 // The handler is attached after the request starts; this works only if completion
                 // is raised asynchronously.
                 newClass.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(CurrenciesDownLoadEventMethod);
