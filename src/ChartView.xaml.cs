@@ -32,9 +32,9 @@ namespace Currencies
 
             var chartType = chartTypes[chartSelectedItem];
             var chartUrl = "http://ichart.finance.yahoo.com/z?q=l&l=on&a=v&t=" + chartType + "&s=" + fromCurr + toCurr + "=X";            
-            var newClass = new DownloadImage();
-            newClass.GetWebPicture(chartUrl);
-            newClass.ImageDownLoadDone += new DownloadImage.ImageDownLoadDoneEvent(ImageDownLoadEventMethod);
+            var chartDownloader = new DownloadImage();
+            chartDownloader.GetWebPicture(chartUrl);
+            chartDownloader.ImageDownLoadDone += new DownloadImage.ImageDownLoadDoneEvent(ImageDownLoadEventMethod);
         }       
 
         void ImageDownLoadEventMethod(bool error, System.Windows.Media.Imaging.BitmapImage image, byte[] imageArray)

@@ -21,8 +21,8 @@ namespace Currencies
             string myColor = "#393939";
             // When this resource reports Visible, the stripes use the lighter colour; otherwise
             // they keep the dark default.
-            System.Windows.Visibility test = (System.Windows.Visibility)this.Resources["PhoneLightThemeVisibility"];
-            if (test == System.Windows.Visibility.Visible)
+            System.Windows.Visibility visibility = (System.Windows.Visibility)this.Resources["PhoneLightThemeVisibility"];
+            if (visibility == System.Windows.Visibility.Visible)
             {
                 myColor = "#FCF6CF";
             }

@@ -14,7 +14,7 @@ namespace Currencies
         /// </summary>
         private static string NewsQueryUrl = "http://www.google.com/finance/company_news?output=rss&q=CURRENCY:";
 
-        public static void GetCurrencyNews(Action<IEnumerable<RssItem>> onGetBlogPostsCompleted = null, Action<Exception> onError = null,
+        public static void GetCurrencyNews(Action<IEnumerable<RssItem>> onGetNewsCompleted = null, Action<Exception> onError = null,
                                    Action onFinally = null)
         {
             // Must be set before calling, since Substring on a null string throws.
@@ -22,7 +22,7 @@ namespace Currencies
             // "Euro - EUR": IndexOf('-') is 5, Substring(6) is " EUR", and Trim gives "EUR". With
             // no '-', IndexOf is -1 and the whole string is used.
             string fullNewsQueryUrl = NewsQueryUrl + currencyStr.Substring(currencyStr.IndexOf('-') + 1).Trim() ;
-            GetRssItems(fullNewsQueryUrl, onGetBlogPostsCompleted, onError, onFinally);
+            GetRssItems(fullNewsQueryUrl, onGetNewsCompleted, onError, onFinally);
         }
 
         /// <summary>
@@ -49,13 +49,13 @@ namespace Currencies
 
                                                        List<RssItem> rssItems = new List<RssItem>();
 
-                                                       Stream FeedStream = e.Result;
-                                                       XmlReader reader = XmlReader.Create(FeedStream);
+                                                       Stream feedStream = e.Result;
+                                                       XmlReader reader = XmlReader.Create(feedStream);
                                                        // A parse error goes to onError, and onFinally still
                                                        // runs.
                                                        SyndicationFeed feed = SyndicationFeed.Load(reader);
                                                        reader.Close();
-                                                       FeedStream.Close();
+                                                       feedStream.Close();
 
                                                        foreach (SyndicationItem item in feed.Items)
                                                        {

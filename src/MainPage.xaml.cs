@@ -32,7 +32,7 @@ namespace Currencies
         IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
         public static string whichButton = "from";
         public static int pivotPage = 0;
-        public DownloadImage newClass1;
+        public DownloadImage chartDownloader;
         public static string chartUrl = "http://chart.finance.yahoo.com/t?lang=en-US&region=US&width=300&height=180&s=USDEUR=X";
 
         public static readonly DependencyProperty IsSearchingProperty = DependencyProperty.Register("IsSearching", typeof(bool), typeof(Page), new PropertyMetadata(false));
@@ -67,14 +67,14 @@ namespace Currencies
 
             // Chart symbols join the two codes with "=X", e.g. USD and EUR give "USDEUR=X".
             chartUrl = "http://chart.finance.yahoo.com/t?lang=en-US&region=US&width=300&height=180&s=" + fromCurr + toCurr + "=X";
-            newClass1 = new DownloadImage();
-            newClass1.ImageDownLoadDone += new DownloadImage.ImageDownLoadDoneEvent(ImageDownLoadEventMethod);
-            newClass1.GetWebPicture(chartUrl);
+            chartDownloader = new DownloadImage();
+            chartDownloader.ImageDownLoadDone += new DownloadImage.ImageDownLoadDoneEvent(ImageDownLoadEventMethod);
+            chartDownloader.GetWebPicture(chartUrl);
 
             string url = "http://finance.google.com/finance/info?client=ig&q=CURRENCY:" + fromCurr + toCurr;
-            DownloadHttpResource newClass = new DownloadHttpResource();
-            newClass.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(RateDownLoadEventMethod);
-            newClass.GetWebResource(url);
+            DownloadHttpResource rateDownloader = new DownloadHttpResource();
+            rateDownloader.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(RateDownLoadEventMethod);
+            rateDownloader.GetWebResource(url);
         }
 
         private void InitializeSettings()
@@ -296,11 +296,11 @@ namespace Currencies
                 // as the query.
                 string url = DEFAULT_CURRENCY;
                 string fullUrl = "http://finance.google.com/finance/info?client=ig&q=" + url;
-                DownloadHttpResource newClass = new DownloadHttpResource();
-                newClass.GetWebResource(fullUrl);
+                DownloadHttpResource currenciesDownloader = new DownloadHttpResource();
+                currenciesDownloader.GetWebResource(fullUrl);
                 // The handler is attached after the request starts; this works only if completion
                 // is raised asynchronously.
-                newClass.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(CurrenciesDownLoadEventMethod);
+                currenciesDownloader.DownLoadDone += new DownloadHttpResource.DownLoadDoneEvent(CurrenciesDownLoadEventMethod);
                 ApplicationBar.IsVisible = true;
             }
             if (currencyPivot.SelectedIndex == 1)
