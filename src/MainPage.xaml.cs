@@ -131,8 +131,7 @@ namespace Currencies
             str = str.Replace("]", "");
             str = str.Replace("}", "");
 
-            string RateStr = str;
-            string[] stockArr = RateStr.Split(new char[] { ',' });
+            string[] stockArr = str.Split(new char[] { ',' });
             // The rate is assumed to be the fourth comma-separated field; its value follows the
             // ':'.
             string strStock = stockArr[3];
@@ -294,8 +293,7 @@ namespace Currencies
             {
                 // DEFAULT_CURRENCY holds the comma-separated "CURRENCY:XXXYYY" list, used directly
                 // as the query.
-                string url = DEFAULT_CURRENCY;
-                string fullUrl = "http://finance.google.com/finance/info?client=ig&q=" + url;
+                string fullUrl = "http://finance.google.com/finance/info?client=ig&q=" + DEFAULT_CURRENCY;
                 DownloadHttpResource currenciesDownloader = new DownloadHttpResource();
                 currenciesDownloader.GetWebResource(fullUrl);
                 // The handler is attached after the request starts; this works only if completion
@@ -332,8 +330,7 @@ namespace Currencies
             str = str.Replace("]", "");
             str = str.Replace("}", "");
 
-            string StockStr = str;
-            string[] stockCurArr = StockStr.Split(new char[] { ';' });
+            string[] stockCurArr = str.Split(new char[] { ';' });
             currencyArr = new string[stockCurArr.Length];
 
             ObservableCollection<Currency> items = new ObservableCollection<Currency>();
@@ -354,7 +351,7 @@ namespace Currencies
                 for (int count2 = 0; count2 < stockArr.Length; count2++)
                 {
                     string fieldAndValue = stockArr[count2];
-                    string field = fieldAndValue.Substring(0, fieldAndValue.IndexOf(':')).Trim(); ;
+                    string field = fieldAndValue.Substring(0, fieldAndValue.IndexOf(':')).Trim();
                     field = field.Replace("\"", "");
                     string value = fieldAndValue.Substring(fieldAndValue.IndexOf(':') + 1).Trim();
                     value = value.Replace("\"", "");
@@ -363,8 +360,8 @@ namespace Currencies
                     fields.Add(field, value);
                 }
                 // Change colour: "+" gives green, "-" gives red, anything else stays white.
-                if (("" + fields["c"]).ToString().StartsWith("+")) changeColor = "LimeGreen";
-                if (("" + fields["c"]).ToString().StartsWith("-")) changeColor = "Red";
+                if (fields["c"].StartsWith("+")) changeColor = "LimeGreen";
+                if (fields["c"].StartsWith("-")) changeColor = "Red";
 
                 String normalColor = "#393939";
                 Visibility visibility = (Visibility)Resources["PhoneLightThemeVisibility"];
@@ -373,11 +370,11 @@ namespace Currencies
                 
                 items.Add(new Currency()
                 {
-                    name = ("" + fields["t"]).ToString().Insert(3, "/"),
-                    price = "" + fields["l"],
-                    change = "" + fields["c"],
-                    changePer = "" + fields["cp"] + "%",
-                    tradeTime = "" + fields["lt"],                    
+                    name = fields["t"].Insert(3, "/"),
+                    price = fields["l"],
+                    change = fields["c"],
+                    changePer = fields["cp"] + "%",
+                    tradeTime = fields["lt"],                    
                     changeColor = changeColor,
                     backgroundColor = (count / 2) * 2 == count ? "Transparent" : normalColor
                 });
